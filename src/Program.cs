@@ -49,7 +49,7 @@ namespace SnpSecureDemo
 
 			// send a notification
 
-			r = Snp.NotifyRequest("net.fullphat.demo_encryption", "", "", "", "", "", "", 0);								// send a secure notification next
+			r = Snp.NotifyRequest("net.fullphat.secure_snp_demo", "", "", "", "", "", "", 0);								// send a secure notification next
 	        r.Title = "Hello, world!";
 	        r.Text = "This is a test of encryption...";
 	        r.Icon = "!system-locked";
